@@ -1,6 +1,6 @@
-using Alarus.ClientServer;
-using Alarus.ConfigProviding;
-using Alarus.GUI;
+using Gardalor.ClientServer;
+using Gardalor.ConfigProviding;
+using Gardalor.GUI;
 using System.Windows;
 
 namespace PrineBex
@@ -15,7 +15,7 @@ namespace PrineBex
         {
             // Must run before any window is created, so the tablet workaround is in place when
             // MainWindow is built.
-            Alarus.GUI.SensorScreenHelper.FixWpfTabletSupportProblems();
+            Gardalor.GUI.SensorScreenHelper.FixWpfTabletSupportProblems();
             _hADvzYPDYavQJyD4QUOnr7HXt2C._4LZgiuuLLJXdX5tqI6byGN7lyft<PridaFenModule>((_qlBaqWoEVAVH2WZL5dolBUgoo6K) new PridaFenConstructor())._xNd1szSE2FNZUfDTVPWuM8x9nSc();
         }
     }

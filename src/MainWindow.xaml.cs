@@ -31,7 +31,7 @@ namespace PrineBex
     /// <summary>
     /// Interaction logic for MainWindow.xaml
     /// </summary>
-    public partial class MainWindow : Window, IAuthenticationOwner, ICredentialsAuthorizer, IDisposable
+    public partial class MainWindow : Window, IAuthenticationOwner, ICredentialsAuthorizer, IIssueDetector, IDisposable
     {
         public MainWindow(ISingleServerConfigReader singleServerConfigReader)
         {

@@ -1,0 +1,10 @@
+namespace PrineBex
+{
+    internal enum UiServerStatus
+    {
+        Undefined,
+        RunningAndCorrect,
+        Corrupted,
+        RunningAndHasIssues,
+    }
+}
