@@ -50,7 +50,7 @@ namespace Gardalor.ClientServer
 
         public string GetBalloonText()
         {
-            return ServerState == ServerStates.Correct ? Strings.ServerInfo.BalloonCorrect : Strings.ServerInfo.BalloonHasProblem + GetServerStateText();
+            return IsAvailable() && !SubSystemStates.ArchiveOverload ? Strings.ServerInfo.BalloonCorrect : Strings.ServerInfo.BalloonHasProblem + GetServerStateText();
         }
     }
 
