@@ -71,7 +71,7 @@ namespace PrineBex
             TryGetConnectionParametersResult connParams =
                 ConnectionParametersProvider.TryGetConnectionParameters(_singleServerConfigReader);
             // Without connection parameters there is no self-diagnostics object or issues view
-            // model. Code that uses _selfDiagnostics assumes this branch ran.
+            // model. Code that uses _selfDiagnostics checks it for null.
             if (connParams == null)
             {
                 LogManager.GetLogger("SelfDiagnostics").LogError("Не удалось создать параметры для подключения к серверу");
@@ -322,7 +322,7 @@ namespace PrineBex
             // self-diagnostic issue lowers green to yellow, but never turns red to yellow.
             UiServerStatus uiServerStatus = state.IsRunning && state.IsAvailable && serverInfo.IsAvailable() ? UiServerStatus.RunningAndCorrect : UiServerStatus.Corrupted;
 
-            if (_selfDiagnostics.Issues.Any(t => t.IssueStatus != IssueStatus.Resolved) && uiServerStatus == UiServerStatus.RunningAndCorrect)
+            if (_selfDiagnostics != null && _selfDiagnostics.Issues.Any(t => t.IssueStatus != IssueStatus.Resolved) && uiServerStatus == UiServerStatus.RunningAndCorrect)
                 uiServerStatus = UiServerStatus.RunningAndHasIssues;
 
             if (_uiServerStatus != uiServerStatus)
@@ -407,7 +407,7 @@ namespace PrineBex
 
                 // A correct server with unresolved issues gets the issues text in the balloon, but
                 // the status line keeps the server's own text.
-                if (serverInfo.ServerState == ServerStates.Correct && _selfDiagnostics.Issues.Any(t => t.IssueStatus != IssueStatus.Resolved))
+                if (serverInfo.ServerState == ServerStates.Correct && _selfDiagnostics != null && _selfDiagnostics.Issues.Any(t => t.IssueStatus != IssueStatus.Resolved))
                 {
                     balloonText = Strings.GUI.SelfDiagnostics.ServerHasIssuesStatus;
                 }
@@ -590,7 +590,7 @@ namespace PrineBex
             }
 
 
-            ServiceController sc = new ServiceController(_serviceSearchName);
+            using ServiceController sc = new ServiceController(_serviceSearchName);
             bool hasService = HasServiceInSystem(sc);
             // This is reported on every poll while the service is missing.
             if (!hasService)
@@ -699,7 +699,7 @@ namespace PrineBex
         {
             DisableWindow();
 
-            ServiceController sc = new ServiceController(_serviceSearchName);
+            using ServiceController sc = new ServiceController(_serviceSearchName);
             if (sc.Status != ServiceControllerStatus.Stopped)
             {
                 sc.Stop();
@@ -731,7 +731,7 @@ namespace PrineBex
 
         private void StartServer()
         {
-            ServiceController sc = new ServiceController(_serviceSearchName);
+            using ServiceController sc = new ServiceController(_serviceSearchName);
             try
             {
                 // Start is skipped when the service already runs. A failure raises a
@@ -894,8 +894,8 @@ namespace PrineBex
         {
             try
             {
-                _issuesContainerViewModel.Dispose();
-                _selfDiagnostics.Dispose();
+                _issuesContainerViewModel?.Dispose();
+                _selfDiagnostics?.Dispose();
 
                 _mutex?.Dispose();
             }
