@@ -16,7 +16,7 @@ namespace PrineBex
             // Must run before any window is created, so the tablet workaround is in place when
             // MainWindow is built.
             Gardalor.GUI.SensorScreenHelper.FixWpfTabletSupportProblems();
-            _hADvzYPDYavQJyD4QUOnr7HXt2C._4LZgiuuLLJXdX5tqI6byGN7lyft<PridaFenModule>((_qlBaqWoEVAVH2WZL5dolBUgoo6K) new PridaFenConstructor())._xNd1szSE2FNZUfDTVPWuM8x9nSc();
+            _hADvzYPDYavQJyD4QUOnr7HXt2C._4LZgiuuLLJXdX5tqI6byGN7lyft<PridaFenModule>(new PridaFenConstructor())._xNd1szSE2FNZUfDTVPWuM8x9nSc();
         }
     }
 
@@ -35,8 +35,7 @@ namespace PrineBex
         public void Construct(_hBt1Vhb40848Bmm4EdCs4KiaH5P serviceLocator)
         {
             // The reader is resolved here, so PridaFenModule must already have registered it.
-            var mainWindow = new MainWindow(serviceLocator._kaUVJumxgUSoHOwNPLui7u0nTFe<ISingleServerConfigReader>());
-            _mainWindow = mainWindow;
+            _mainWindow = new MainWindow(serviceLocator._kaUVJumxgUSoHOwNPLui7u0nTFe<ISingleServerConfigReader>());
         }
 
         public void Run(_Bwkp3zAiNenZyTlErRVdqYTwPQE appTerminator)
@@ -61,7 +60,7 @@ namespace PrineBex
 
         public override void RegisterServices(_05Rs5A4l0T40gfNcasbn8zj05hn serviceRegistrator, _igoK7zr5AmVCorS3vJyFHcpU3SE environment)
         {
-            serviceRegistrator._pkKAmaMW4bTUjCDHBvCfd1lOLrB<ISingleServerConfigReader>((ISingleServerConfigReader) new SingleServerConfigReader());
+            serviceRegistrator._pkKAmaMW4bTUjCDHBvCfd1lOLrB<ISingleServerConfigReader>(new SingleServerConfigReader());
         }
     }
 }
