@@ -412,7 +412,7 @@ namespace PrineBex
                     balloonText = Strings.GUI.SelfDiagnostics.ServerHasIssuesStatus;
                 }
 
-                SetBallomText(balloonText);
+                SetBalloonText(balloonText);
                 SetArchiveOverloadIndicator(serverInfo);
                 UpdateServerStateText(serverStateText);
             }
@@ -431,7 +431,7 @@ namespace PrineBex
             BConfigurator.ToolTip = !isNeedLicence ? Strings.PridaFen.MainWindow.RunConfiguratorTooltip : Strings.PridaFen.MainWindow.InstallLicenceTooltip;
         }
 
-        private void SetBallomText(string balloonText)
+        private void SetBalloonText(string balloonText)
         {
             // An empty or null balloon text keeps the previous pending text, so no balloon is
             // raised for it.
